@@ -250,7 +250,7 @@ namespace NTFSTraverser
 			this.fileFilterDelegate = fileFilterDelegate;
 			this.directoryFilterDelegate = directoryFilterDelegate;
 			this.shouldCancelDelegate = shouldCancelDelegate;
-			this.valid = false;
+			this.valid = Module1.LoadVolumeData(volName);
 			if (filterDate == System.DateTime.MinValue)
 			{
 				this.filterDate = 0UL;

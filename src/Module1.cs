@@ -1,0 +1,45 @@
+using NTFSTraverser;
+using System;
+using System.Runtime.InteropServices;
+
+/// <summary>
+/// The global functions of the C++/CLI module.
+/// </summary>
+internal static class Module1
+{
+	/// <summary>
+	/// The data of the volume that the traverser loaded last.
+	/// </summary>
+	internal static NTFSVolumeData volumeData;
+
+	internal static bool LoadVolumeData(string volName)
+	{
+		Module1.volumeData = NTFSVolumeData.Read(volName);
+		return Module1.volumeData != null;
+	}
+
+	internal static void DeleteVolumeData()
+	{
+		Module1.volumeData = null;
+	}
+
+	internal static bool DefaultShouldCancel()
+	{
+		return false;
+	}
+
+	internal unsafe static void __ExceptionPtrCopy(void* ptr, void* other)
+	{
+		Buffer.MemoryCopy(other, ptr, 16, 16);
+	}
+
+	internal unsafe static void __ExceptionPtrDestroy(void* ptr)
+	{
+		new Span<byte>(ptr, 16).Clear();
+	}
+
+	internal unsafe static void DeleteNative(void* ptr)
+	{
+		Marshal.FreeHGlobal((IntPtr)ptr);
+	}
+}
