@@ -118,12 +118,12 @@ namespace NTFSTraverser
 		/// </summary>
 		public string GetPath(NTFSRecord record)
 		{
-			NTFSRecord parent = this.GetParent(record);
-			if (parent == null)
+			if (record.path == null)
 			{
-				return this.name;
+				NTFSRecord parent = this.GetParent(record);
+				record.path = parent == null ? this.name : this.GetPath(parent) + Path.DirectorySeparatorChar + record.names[0].Value;
 			}
-			return this.GetPath(parent) + Path.DirectorySeparatorChar + record.names[0].Value;
+			return record.path;
 		}
 
 		public CWalkFileRec GetWalkFileRec(NTFSRecord record, string path)
@@ -159,6 +159,11 @@ namespace NTFSTraverser
 		public uint attributes;
 
 		public ulong updateId;
+
+		/// <summary>
+		/// The full path, once asked for.
+		/// </summary>
+		public string path;
 
 		/// <summary>
 		/// Each name of the record but the DOS 8.3 ones, with the record number of its directory.
