@@ -3,9 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-/// <summary>
-/// Lists the directories and files of an NTFS volume: dotnet run --project example -- VOLUME [PATH...]
-/// </summary>
+// Lists the directories and files of an NTFS volume: dotnet run --project example -- VOLUME [PATH...]
 internal static class Program
 {
 	private static int Main(string[] args)

@@ -2,14 +2,10 @@ using NTFSTraverser;
 using System;
 using System.Runtime.InteropServices;
 
-/// <summary>
-/// The global functions of the C++/CLI module.
-/// </summary>
+// The global functions of the C++/CLI module.
 internal static class Module1
 {
-	/// <summary>
-	/// The data of the volume that the traverser loaded last.
-	/// </summary>
+	// The data of the volume that the traverser loaded last.
 	internal static NTFSVolumeData volumeData;
 
 	internal static bool LoadVolumeData(string volName)

@@ -97,9 +97,7 @@ namespace NTFSTraverser
 			return result;
 		}
 
-		/// <summary>
-		/// The file ID of the directory at the given path, or ulong.MaxValue when there is none.
-		/// </summary>
+		// The file ID of the directory at the given path, or ulong.MaxValue when there is none.
 		private ulong GetDirectoryID(string path)
 		{
 			NTFSVolumeData volume = Module1.volumeData;

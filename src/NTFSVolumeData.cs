@@ -7,9 +7,7 @@ using System.IO;
 
 namespace NTFSTraverser
 {
-	/// <summary>
-	/// The records of an NTFS volume, read through LTRData.DiscUtils.Ntfs in place of the native AxNTFS library.
-	/// </summary>
+	// The records of an NTFS volume, read through LTRData.DiscUtils.Ntfs in place of the native AxNTFS library.
 	internal class NTFSVolumeData
 	{
 		public const long RootDirectory = 5;
@@ -22,9 +20,7 @@ namespace NTFSTraverser
 
 		public Dictionary<long, List<KeyValuePair<string, NTFSRecord>>> children = new Dictionary<long, List<KeyValuePair<string, NTFSRecord>>>();
 
-		/// <summary>
-		/// Reads the volume at the path of an NTFS block device or image file; null when it can't be read.
-		/// </summary>
+		// Reads the volume at the path of an NTFS block device or image file; null when it can't be read.
 		public static NTFSVolumeData Read(string volName)
 		{
 			try
@@ -100,9 +96,7 @@ namespace NTFSTraverser
 			}
 		}
 
-		/// <summary>
-		/// The directory that holds the record under its first name, or null for the root.
-		/// </summary>
+		// The directory that holds the record under its first name, or null for the root.
 		public NTFSRecord GetParent(NTFSRecord record)
 		{
 			NTFSRecord parent = null;
@@ -113,9 +107,7 @@ namespace NTFSTraverser
 			return parent;
 		}
 
-		/// <summary>
-		/// The full path of a record: the volume name, then its names from the root down.
-		/// </summary>
+		// The full path of a record: the volume name, then its names from the root down.
 		public string GetPath(NTFSRecord record)
 		{
 			if (record.path == null)
@@ -160,14 +152,10 @@ namespace NTFSTraverser
 
 		public ulong updateId;
 
-		/// <summary>
-		/// The full path, once asked for.
-		/// </summary>
+		// The full path, once asked for.
 		public string path;
 
-		/// <summary>
-		/// Each name of the record but the DOS 8.3 ones, with the record number of its directory.
-		/// </summary>
+		// Each name of the record but the DOS 8.3 ones, with the record number of its directory.
 		public List<KeyValuePair<long, string>> names = new List<KeyValuePair<long, string>>();
 	}
 }

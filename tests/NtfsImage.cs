@@ -6,10 +6,8 @@ using System.IO;
 
 namespace NTFSTraverser.Tests
 {
-	/// <summary>
-	/// A small NTFS image in a temp file, formatted with LTRData.DiscUtils.Ntfs:
-	/// top.txt, Users\bob\a.txt, Users\bob\old.txt (modified in 2000), Users\bob\docs\d.txt and the empty Users\alice.
-	/// </summary>
+	// A small NTFS image in a temp file, formatted with LTRData.DiscUtils.Ntfs:
+	// top.txt, Users\bob\a.txt, Users\bob\old.txt (modified in 2000), Users\bob\docs\d.txt and the empty Users\alice.
 	public sealed class NtfsImage : IDisposable
 	{
 		public readonly string path = Path.GetTempFileName();
@@ -35,9 +33,7 @@ namespace NTFSTraverser.Tests
 			}
 		}
 
-		/// <summary>
-		/// The path that the traverser gives to a path of the image, such as @"Users\bob".
-		/// </summary>
+		// The path that the traverser gives to a path of the image, such as @"Users\bob".
 		public string this[string file]
 		{
 			get
