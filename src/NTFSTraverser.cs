@@ -336,7 +336,7 @@ namespace NTFSTraverser
 	}
 }
 
-namespace b
+namespace CrtImplementationDetails
 {
     internal class ModuleUninitializer : Stack
     {
