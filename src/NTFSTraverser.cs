@@ -48,7 +48,7 @@ namespace NTFSTraverser
 
 		public virtual ulong GetUpdateId(ulong ullFileId)
 		{
-			return this.GetUpdateId(ullFileId, (NTFSInfo.BackupFileNamesDelegate)null);
+			return this.GetUpdateId(ullFileId, null);
 		}
 
 		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
@@ -101,13 +101,13 @@ namespace std
 		[SpecialName]
 		public unsafe static void Copy(exception_ptr* ptr, exception_ptr* other)
 		{
-			Module1.__ExceptionPtrCopy((void*)ptr, (void*)other);
+			Module1.__ExceptionPtrCopy(ptr, other);
 		}
 
 		[SpecialName]
 		public unsafe static void Destroy(exception_ptr* ptr)
 		{
-			Module1.__ExceptionPtrDestroy((void*)ptr);
+			Module1.__ExceptionPtrDestroy(ptr);
 		}
 
 		private long storage;
@@ -152,10 +152,7 @@ namespace NTFSTraverser
 			this.whitelistIDs = new List<ulong>();
 			foreach (string item in whitelistDirectories)
 			{
-				this.whitelistIDs.Add(this.GetDirectoryID(item.TrimEnd(new char[]
-				{
-					Path.DirectorySeparatorChar
-                })));
+				this.whitelistIDs.Add(this.GetDirectoryID(item.TrimEnd(Path.DirectorySeparatorChar)));
 			}
 			this.pathsToTraverse = new List<string>(pathsToTraverse);
 			this.pathElements = new List<string[]>();
@@ -163,10 +160,7 @@ namespace NTFSTraverser
 			{
 				if (!string.IsNullOrEmpty(path))
 				{
-					this.pathElements.Add(path.Split(new char[]
-					{
-						Path.DirectorySeparatorChar
-                    }));
+					this.pathElements.Add(path.Split(Path.DirectorySeparatorChar));
 				}
 			}
 			this.Reset();
@@ -396,9 +390,7 @@ namespace CrtImplementationDetails
                 }
                 finally
                 {
-                    IDisposable disposable;
-                    if ((disposable = enumerator as IDisposable) != null)
-                        disposable.Dispose();
+                    (enumerator as IDisposable)?.Dispose();
                 }
             }
             finally

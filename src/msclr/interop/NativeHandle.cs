@@ -10,12 +10,12 @@ namespace msclr.interop
 
     private unsafe void ReleasePointer()
     {
-      Module1.DeleteNative((void*) this._ptr);
+      Module1.DeleteNative(this._ptr);
     }
 
     private unsafe void FinalizePointer()
     {
-      Module1.DeleteNative((void*) this._ptr);
+      Module1.DeleteNative(this._ptr);
     }
 
     [HandleProcessCorruptedStateExceptions]
@@ -23,7 +23,7 @@ namespace msclr.interop
     {
       if (disposing)
       {
-        Module1.DeleteNative((void*) this._ptr);
+        Module1.DeleteNative(this._ptr);
       }
       else
       {
@@ -34,7 +34,7 @@ namespace msclr.interop
     public void Dispose()
     {
       this.Dispose(true);
-      GC.SuppressFinalize((object) this);
+      GC.SuppressFinalize(this);
     }
   }
 }

@@ -22,7 +22,7 @@ namespace msclr.interop
 
     private void FreeString()
     {
-      if (!(this._ip != IntPtr.Zero))
+      if (this._ip == IntPtr.Zero)
         return;
       Marshal.FreeHGlobal(this._ip);
     }
@@ -39,7 +39,7 @@ namespace msclr.interop
     public void Dispose()
     {
       this.Dispose(true);
-      GC.SuppressFinalize((object) this);
+      GC.SuppressFinalize(this);
     }
   }
 }

@@ -18,8 +18,7 @@ namespace msclr.interop
       {
         if (item is IDisposable)
         {
-          IDisposable disposable = (IDisposable) item;
-          disposable.Dispose();
+          ((IDisposable) item).Dispose();
         }
       }
     }
@@ -33,7 +32,7 @@ namespace msclr.interop
     public void Dispose()
     {
       this.Dispose(true);
-      GC.SuppressFinalize((object) this);
+      GC.SuppressFinalize(this);
     }
 
     public class ScopeToken
