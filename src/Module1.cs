@@ -26,12 +26,12 @@ internal static class Module1
 
 	internal unsafe static void __ExceptionPtrCopy(void* ptr, void* other)
 	{
-		Buffer.MemoryCopy(other, ptr, 16, 16);
+		Buffer.MemoryCopy(other, ptr, sizeof(std.exception_ptr), sizeof(std.exception_ptr));
 	}
 
 	internal unsafe static void __ExceptionPtrDestroy(void* ptr)
 	{
-		new Span<byte>(ptr, 16).Clear();
+		new Span<byte>(ptr, sizeof(std.exception_ptr)).Clear();
 	}
 
 	internal unsafe static void DeleteNative(void* ptr)

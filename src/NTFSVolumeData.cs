@@ -10,8 +10,6 @@ namespace NTFSTraverser
 	// The records of an NTFS volume, read through LTRData.DiscUtils.Ntfs in place of the native AxNTFS library.
 	internal class NTFSVolumeData
 	{
-		public const long RootDirectory = 5;
-
 		public string name;
 
 		public ulong recordCount;
@@ -66,7 +64,7 @@ namespace NTFSTraverser
 				record.number = number;
 				record.fileId = (ulong)entry.SequenceNumber << 48 | (ulong)number;
 				record.isDirectory = (entry.Flags & MasterFileTableEntryFlags.IsDirectory) != 0;
-				record.isListed = (number >= 16 || number == NTFSVolumeData.RootDirectory) && (entry.Flags & MasterFileTableEntryFlags.IsMetaFile) == 0;
+				record.isListed = (number >= 16 || number == MasterFileTable.RootDirectoryIndex) && (entry.Flags & MasterFileTableEntryFlags.IsMetaFile) == 0;
 			}
 			foreach (GenericAttribute attribute in entry.Attributes)
 			{
@@ -100,7 +98,7 @@ namespace NTFSTraverser
 		public NTFSRecord GetParent(NTFSRecord record)
 		{
 			NTFSRecord parent = null;
-			if (record.number != NTFSVolumeData.RootDirectory && record.names.Count > 0)
+			if (record.number != MasterFileTable.RootDirectoryIndex && record.names.Count > 0)
 			{
 				this.records.TryGetValue(record.names[0].Key, out parent);
 			}
