@@ -286,8 +286,6 @@ namespace NTFSTraverser
 
 		private bool isDisposed;
 
-		private bool isValid;
-
 		private ulong filterDate;
 
 		private string volumeName;
